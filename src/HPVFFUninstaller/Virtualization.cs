@@ -463,7 +463,7 @@ namespace SVS
         }
 
         public int FSL2ActivateLayer(string myGuid, bool bRunAppsInStartupFolder) {
-            IntPtr pApi = GetProcAddress(_pDLL, "ActivateLayer");
+            IntPtr pApi = GetProcAddress(_pDLL, "FSL2ActivateLayer");
             if (pApi == IntPtr.Zero)
                 throw new Exception("Print engine could not be initialized.");
             FSL2ActivateLayerDeletgate fSL2ActivateLayer = (FSL2ActivateLayerDeletgate)Marshal.GetDelegateForFunctionPointer(pApi, typeof(FSL2ActivateLayerDeletgate));

@@ -100,11 +100,17 @@ namespace SVS
         }
         private bool activateLayer()
         {
-            return false;
+            Virtualization svs = new Virtualization();
+            int result = svs.FSL2ActivateLayer(this.GUID, false);
+            svs.Dispose();
+            return result == Virtualization.ERROR_SUCCESS;
         }
         private bool deactivateLayer()
         {
-            return false;
+            Virtualization svs = new Virtualization();
+            int result = svs.FSL2DeactivateLayer(this.GUID, false);
+            svs.Dispose();
+            return result == Virtualization.ERROR_SUCCESS;
         }
 
     }
