@@ -42,6 +42,16 @@ public class UninstallerTests
     }
 
     [Fact]
+    public void FirefoxXpeUninstallerDeletesAllLayers()
+    {
+        File.WriteAllText(layerFile, "{A}\tMozilla Firefox\t0\t1\t1\n{C}\tOffice\t0\t0\t0\n");
+
+        RunUnderMono("FIREFOX_XPE_Uninstaller.exe");
+
+        Assert.Equal("", File.ReadAllText(layerFile));
+    }
+
+    [Fact]
     public void ChangeStatusTogglesAKnownLayerOnly()
     {
         File.WriteAllText(layerFile, "{A}\tMozilla Firefox\t0\t0\t0\n");

@@ -15,7 +15,7 @@ namespace EclipseUninstaller
 
             //UNINSTALL SWV Agent
             Process p1 = new Process();
-            p1.StartInfo.FileName = systemDir + "\\msiexec.exe";
+            p1.StartInfo.FileName = Path.Combine(systemDir, "msiexec.exe");
             p1.StartInfo.Arguments = "/x \"" + processFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition\\SVS\\Software_Virtualization_Agent.msi\" DELETE_LAYERS=1 REBOOT=ReallySuppress";
             p1.StartInfo.UseShellExecute = false;
             p1.StartInfo.RedirectStandardOutput = false;
