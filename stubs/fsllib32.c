@@ -89,8 +89,6 @@ int FSL2CreateLayer(const char *fslName, int layerType, int createPeer, char *ne
     char guid[100];
     FILE *random = fopen("/dev/urandom", "rb");
 
-    if (!random)
-        return ERROR_NOT_FOUND;
     do {
         fread(r, 1, sizeof r, random);
         sprintf(guid, "{%02X%02X%02X%02X-%02X%02X-%02X%02X-%02X%02X-%02X%02X%02X%02X%02X%02X}",

@@ -6,13 +6,18 @@ using SVS;
 using Xunit;
 
 // All tests share the SVS stand-in's layer file (SVS_LAYERS): one class, so none run in parallel.
-public class UninstallerTests
+public class UninstallerTests : IDisposable
 {
     readonly string layerFile = Path.GetTempFileName();
 
     public UninstallerTests()
     {
         Environment.SetEnvironmentVariable("SVS_LAYERS", layerFile);
+    }
+
+    public void Dispose()
+    {
+        File.Delete(layerFile);
     }
 
     string RunUnderMono(string program)
