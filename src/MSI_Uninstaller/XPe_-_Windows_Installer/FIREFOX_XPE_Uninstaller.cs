@@ -10,13 +10,13 @@ namespace EclipseUninstaller
     {
         static void Main(string[] args)
         {
-            string processFilesDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            string programFilesDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             string systemDir = Environment.GetFolderPath(Environment.SpecialFolder.System);
 
             //UNINSTALL SWV Agent
             Process p1 = new Process();
             p1.StartInfo.FileName = Path.Combine(systemDir, "msiexec.exe");
-            p1.StartInfo.Arguments = "/x \"" + processFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition\\SVS\\Software_Virtualization_Agent.msi\" DELETE_LAYERS=1 REBOOT=ReallySuppress";
+            p1.StartInfo.Arguments = "/x \"" + programFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition\\SVS\\Software_Virtualization_Agent.msi\" DELETE_LAYERS=1 REBOOT=ReallySuppress";
             p1.StartInfo.UseShellExecute = false;
             p1.StartInfo.RedirectStandardOutput = false;
             p1.Start();
@@ -25,7 +25,7 @@ namespace EclipseUninstaller
             if (p1.ExitCode == 3010)
             {
                 string[] subDirectories;
-                subDirectories = Directory.GetDirectories(processFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition");
+                subDirectories = Directory.GetDirectories(programFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition");
                 foreach (string subDirs in subDirectories)
                 {
                     try 
@@ -41,7 +41,7 @@ namespace EclipseUninstaller
                     catch{}
                 }
             //Remove Application
-            try { Directory.Delete(processFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition", true);}
+            try { Directory.Delete(programFilesDir + "\\MellaDor\\Firefox - IXVEVO Virtual Browser Edition", true);}
             catch{}
 
             //Remove All Start menu Links
