@@ -451,15 +451,13 @@ namespace SVS
         }
 
         public int FSL2CreateLayer(string fslName, int layerType, bool createPeer, out StringBuilder createdGuid) {
-            int result = 1;
             createdGuid = new StringBuilder(MAX_KEY_LENGTH);
 
             IntPtr pApi = GetProcAddress(_pDLL, "FSL2CreateLayer");
             if (pApi == IntPtr.Zero)
                 throw new Exception("Print engine could not be initialized.");
             FSL2CreateLayerDeletgate fSL2CreateLayer = (FSL2CreateLayerDeletgate)Marshal.GetDelegateForFunctionPointer(pApi, typeof(FSL2CreateLayerDeletgate));
-            result = fSL2CreateLayer(fslName, layerType, createPeer, createdGuid);
-            return result;
+            return fSL2CreateLayer(fslName, layerType, createPeer, createdGuid);
         }
 
         public int FSL2ActivateLayer(string myGuid, bool bRunAppsInStartupFolder) {
@@ -472,12 +470,12 @@ namespace SVS
         }
 
         public int FSL2DeactivateLayer(string myGuid, bool force) {
-            int result = 0;
+            int pPid = 0;
             IntPtr pApi = GetProcAddress(_pDLL, "FSL2DeactivateLayer");
             if (pApi == IntPtr.Zero)
                 throw new Exception("Print engine could not be initialized.");
             FSL2DeactivateLayerDeletgate fSL2DeactivateLayer = (FSL2DeactivateLayerDeletgate)Marshal.GetDelegateForFunctionPointer(pApi, typeof(FSL2DeactivateLayerDeletgate));
-            return fSL2DeactivateLayer(myGuid, force, result);
+            return fSL2DeactivateLayer(myGuid, force, pPid);
         }
 
         public int FSL2DeleteLayer(string myGuid, bool deletePeer) {
